@@ -107,7 +107,7 @@ namespace NorviNix
                 if (tx.Commit() != TransactionStatus.Committed)
                 {
                     res.Errors.Add(new ApplyError { Msg = "Revit deshizo la operación (un error impidió guardar los cambios)." });
-                    res.Created = res.Deleted = 0;
+                    res.Created = res.Deleted = res.Sets = 0;
                 }
                 else if (quiet.Removed.Count > 0)
                 {
@@ -269,7 +269,7 @@ namespace NorviNix
         /// El tipo de varilla de diámetro más cercano al pedido. exact indica si la
         /// diferencia es menor de 0.6 mm.
         /// </summary>
-        static RebarBarType NearestBar(List<RebarBarType> types, double diaMm, out bool exact)
+        internal static RebarBarType NearestBar(List<RebarBarType> types, double diaMm, out bool exact)
         {
             // Revit stores diameters in feet; 304.8 mm per foot.
             double target = diaMm / 304.8;
@@ -353,7 +353,7 @@ namespace NorviNix
         /// más cercano y escalando sus dobleces a la proporción de diámetros.
         /// Si ya existe uno con ese nombre, se reutiliza. null si Revit no lo deja crear.
         /// </summary>
-        static RebarBarType MakeBarType(Document doc, RebarBarType from, double diaMm)
+        internal static RebarBarType MakeBarType(Document doc, RebarBarType from, double diaMm)
         {
             try
             {
@@ -399,7 +399,7 @@ namespace NorviNix
             return exact;
         }
 
-        static void TrySet(Element e, BuiltInParameter bip, string v)
+        internal static void TrySet(Element e, BuiltInParameter bip, string v)
         {
             try
             {
