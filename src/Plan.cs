@@ -6,16 +6,16 @@ namespace NorviNix
     public class Plan
     {
         // Beams go with the columns.
-        public List<PlanColumn> Columns { get; set; } = new List<PlanColumn>();
-        public List<PlanColumn> Foundations { get; set; } = new List<PlanColumn>();
-        public List<PlanSlab> Slabs { get; set; } = new List<PlanSlab>();
+        public List<PlanColumn> Columns { get; set; } = new();
+        public List<PlanColumn> Foundations { get; set; } = new();
+        public List<PlanSlab> Slabs { get; set; } = new();
     }
 
     public class PlanColumn
     {
         public string Uid { get; set; }
         public string Tag { get; set; }
-        public List<RebarSet> Sets { get; set; } = new List<RebarSet>();
+        public List<RebarSet> Sets { get; set; } = new();
         public ElemLabels Labels { get; set; }
         public string Design { get; set; }
     }
@@ -30,7 +30,7 @@ namespace NorviNix
         public double Dia { get; set; }
         public int N { get; set; }
         public double S { get; set; }
-        public List<double[]> Pts { get; set; } = new List<double[]>();
+        public List<double[]> Pts { get; set; } = new();
         public double[] Normal { get; set; }
         public int[] Hooks { get; set; }
         public string[] Orient { get; set; }
@@ -48,18 +48,18 @@ namespace NorviNix
     {
         public string Uid { get; set; }
         public string Tag { get; set; }
-        public List<RebarSet> Sets { get; set; } = new List<RebarSet>();
-        public List<RebarSet> All { get; set; } = new List<RebarSet>();
+        public List<RebarSet> Sets { get; set; } = new();
+        public List<RebarSet> All { get; set; } = new();
         public PlanArea Area { get; set; }
-        public List<PlanPath> Paths { get; set; } = new List<PlanPath>();
+        public List<PlanPath> Paths { get; set; } = new();
     }
 
     /// <summary>A boundary, its major direction and layers.</summary>
     public class PlanArea
     {
-        public List<double[]> Pts { get; set; } = new List<double[]>();
+        public List<double[]> Pts { get; set; } = new();
         public double[] Dir { get; set; }
-        public List<AreaLayer> Layers { get; set; } = new List<AreaLayer>();
+        public List<AreaLayer> Layers { get; set; } = new();
     }
 
     /// <summary>Face "top" or "bottom"; Dir 1 major, 2 minor.</summary>
@@ -74,7 +74,7 @@ namespace NorviNix
     /// <summary>Bars L cm long, S cm apart, along the path Pts.</summary>
     public class PlanPath
     {
-        public List<double[]> Pts { get; set; } = new List<double[]>();
+        public List<double[]> Pts { get; set; } = new();
         public double Dia { get; set; }
         public double S { get; set; }
         public double L { get; set; }
@@ -87,10 +87,10 @@ namespace NorviNix
         public int Created { get; set; }
         public int Deleted { get; set; }
         public int Sets { get; set; }
-        public List<string> Warnings { get; set; } = new List<string>();
-        public List<ApplyError> Errors { get; set; } = new List<ApplyError>();
+        public List<string> Warnings { get; set; } = new();
+        public List<ApplyError> Errors { get; set; } = new();
         // Mark → shape name.
-        public Dictionary<string, string> Shapes { get; set; } = new Dictionary<string, string>();
+        public Dictionary<string, string> Shapes { get; set; } = new();
     }
 
     public class ApplyError

@@ -6,10 +6,7 @@ using Autodesk.Revit.DB.Structure;
 
 namespace NorviNix
 {
-    /// <summary>
-    /// Builds a plan's slab into its floor: the sets through MakeSet, then an area reinforcement and
-    /// path reinforcements. Each counts as one set.
-    /// </summary>
+    /// <summary>A plan's slab: its sets through MakeSet, then area and path reinforcement, one set each.</summary>
     public static class Slabs
     {
         const double FT = 30.48;
@@ -35,43 +32,43 @@ namespace NorviNix
                 catch (Exception e) { res.Errors.Add(new ApplyError { Uid = slab.Uid, Mark = s.Mark, Msg = e.Message }); }
             }
 
-            PlanArea a = slab.Area;
-            if (a != null)
-                Place(slab, res, "área", () =>
-                {
-                    List<XYZ> pts = a.Pts.Select(Pt).ToList();
-                    IList<Curve> loop = pts.Select((p, i) => (Curve)Line.CreateBound(p, pts[(i + 1) % pts.Count])).ToList();
-                    ElementId type = new FilteredElementCollector(doc).OfClass(typeof(AreaReinforcementType)).FirstOrDefault()?.Id
-                        ?? AreaReinforcementType.CreateDefaultAreaReinforcementType(doc);
-                    AreaReinforcement ar = AreaReinforcement.Create(doc, host, loop, new XYZ(a.Dir[0], a.Dir[1], a.Dir[2]), type,
-                        Bar(doc, barTypes, a.Layers[0].Dia).Id, ElementId.InvalidElementId);
-                    // Only the plan's layers stay on, each with its bar type and spacing.
-                    foreach (string face in new[] { "top", "bottom" })
-                        for (int dir = 1; dir <= 2; dir++)
-                        {
-                            AreaLayer l = a.Layers.FirstOrDefault(x => x.Face == face && x.Dir == dir);
-                            string layer = face.ToUpperInvariant() + "_DIR_" + dir;
-                            ar.get_Parameter(Enum.Parse<BuiltInParameter>("REBAR_SYSTEM_ACTIVE_" + layer)).Set(l != null ? 1 : 0);
-                            if (l == null) continue;
-                            ar.get_Parameter(Enum.Parse<BuiltInParameter>("REBAR_SYSTEM_BAR_TYPE_" + layer)).Set(Bar(doc, barTypes, l.Dia).Id);
-                            ar.get_Parameter(Enum.Parse<BuiltInParameter>("REBAR_SYSTEM_SPACING_" + layer)).Set(l.S / FT);
-                        }
-                    return ar;
-                });
+            if (slab.Area != null) Place(slab, res, "área", () => Area(doc, host, slab.Area, barTypes));
+            foreach (PlanPath p in slab.Paths) Place(slab, res, "camino", () => Path(doc, host, p, barTypes));
+        }
 
-            foreach (PlanPath p in slab.Paths)
-                Place(slab, res, "camino", () =>
+        static Element Area(Document doc, Element host, PlanArea a, List<RebarBarType> barTypes)
+        {
+            List<XYZ> pts = a.Pts.Select(Pt).ToList();
+            IList<Curve> loop = pts.Select((p, i) => (Curve)Line.CreateBound(p, pts[(i + 1) % pts.Count])).ToList();
+            ElementId type = new FilteredElementCollector(doc).OfClass(typeof(AreaReinforcementType)).FirstOrDefault()?.Id
+                ?? AreaReinforcementType.CreateDefaultAreaReinforcementType(doc);
+            AreaReinforcement ar = AreaReinforcement.Create(doc, host, loop, new XYZ(a.Dir[0], a.Dir[1], a.Dir[2]), type,
+                Bar(doc, barTypes, a.Layers[0].Dia).Id, ElementId.InvalidElementId);
+            // Only the plan's layers stay on, each with its bar type and spacing.
+            foreach (string face in new[] { "top", "bottom" })
+                for (int dir = 1; dir <= 2; dir++)
                 {
-                    List<XYZ> pts = p.Pts.Select(Pt).ToList();
-                    IList<Curve> path = pts.Skip(1).Select((q, i) => (Curve)Line.CreateBound(pts[i], q)).ToList();
-                    ElementId type = new FilteredElementCollector(doc).OfClass(typeof(PathReinforcementType)).FirstOrDefault()?.Id
-                        ?? PathReinforcementType.CreateDefaultPathReinforcementType(doc);
-                    PathReinforcement pr = PathReinforcement.Create(doc, host, path, p.Flip, type, Bar(doc, barTypes, p.Dia).Id,
-                        ElementId.InvalidElementId, ElementId.InvalidElementId);
-                    pr.get_Parameter(BuiltInParameter.PATH_REIN_SPACING).Set(p.S / FT);
-                    pr.get_Parameter(BuiltInParameter.PATH_REIN_LENGTH_1).Set(p.L / FT);
-                    return pr;
-                });
+                    AreaLayer l = a.Layers.FirstOrDefault(x => x.Face == face && x.Dir == dir);
+                    Parameter P(string what) => ar.get_Parameter(Enum.Parse<BuiltInParameter>("REBAR_SYSTEM_" + what + face.ToUpperInvariant() + "_DIR_" + dir));
+                    P("ACTIVE_").Set(l != null ? 1 : 0);
+                    if (l == null) continue;
+                    P("BAR_TYPE_").Set(Bar(doc, barTypes, l.Dia).Id);
+                    P("SPACING_").Set(l.S / FT);
+                }
+            return ar;
+        }
+
+        static Element Path(Document doc, Element host, PlanPath p, List<RebarBarType> barTypes)
+        {
+            List<XYZ> pts = p.Pts.Select(Pt).ToList();
+            IList<Curve> path = pts.Skip(1).Select((q, i) => (Curve)Line.CreateBound(pts[i], q)).ToList();
+            ElementId type = new FilteredElementCollector(doc).OfClass(typeof(PathReinforcementType)).FirstOrDefault()?.Id
+                ?? PathReinforcementType.CreateDefaultPathReinforcementType(doc);
+            PathReinforcement pr = PathReinforcement.Create(doc, host, path, p.Flip, type, Bar(doc, barTypes, p.Dia).Id,
+                ElementId.InvalidElementId, ElementId.InvalidElementId);
+            pr.get_Parameter(BuiltInParameter.PATH_REIN_SPACING).Set(p.S / FT);
+            pr.get_Parameter(BuiltInParameter.PATH_REIN_LENGTH_1).Set(p.L / FT);
+            return pr;
         }
 
         static XYZ Pt(double[] p) { return new XYZ(p[0] / FT, p[1] / FT, p[2] / FT); }

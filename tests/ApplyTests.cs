@@ -31,13 +31,15 @@ public class ApplyTests
 
     const string Frame = """
     {"columns":[
-      {"uid":"col-1","tag":"C1","labels":{"seccion":"40x40","armado":"4Ø16"},"design":"d1","sets":[
+      {"uid":"col-1","tag":"C1","labels":{"seccion":"40x40","armado":"4Ø16","estribos":"E"},"design":"d1","sets":[
         {"mark":"L1","role":"long","dia":16,"n":4,"s":10,"normal":[1,0,0],"hooks":[90,0],"pts":[[5,5,0],[5,5,300]]},
+        {"mark":"K1","role":"long","dia":16,"n":3,"s":10,"normal":[0,1,0],"pts":[[0,0,0],[0,0,100],[5,0,110],[5,0,200]]},
         {"mark":"E1","label":"Estribo","role":"stirrup","dia":10,"n":20,"s":15,"normal":[0,0,1],"hooks":[135,135],
          "pts":[[3,3,10],[37,3,10],[37,37,10],[3,37,10],[3,3,10]]}]},
-      {"uid":"beam-1","tag":"V1","sets":[{"mark":"L2","role":"long","dia":16,"n":3,"s":10,"normal":[0,1,0],"pts":[[0,5,5],[500,5,5]]}]}],
-     "foundations":[
-      {"uid":"fnd-1","tag":"Z1","sets":[{"mark":"L3","role":"long","dia":12,"n":5,"s":15,"normal":[0,1,0],"hooks":[90,90],"pts":[[0,5,5],[150,5,5]]}]}]}
+      {"uid":"beam-1","tag":"V1","labels":{"seccion":"30x60","estribos":"E"},"sets":[
+        {"mark":"L2","role":"long","dia":16,"n":3,"s":10,"normal":[0,1,0],"pts":[[0,5,5],[500,5,5]]}]}],
+     "foundations":[{"uid":"fnd-1","tag":"Z1","labels":{"armado":"Ø12","estribos":"E"},"sets":[
+        {"mark":"L3","role":"long","dia":12,"n":5,"s":15,"normal":[0,1,0],"hooks":[90,90],"pts":[[0,5,5],[150,5,5]]}]}]}
     """;
 
     [Fact]
@@ -47,21 +49,24 @@ public class ApplyTests
         ApplyResult res = Run(app, Frame);
 
         Assert.True(res.Ok);
-        Assert.Equal((32, 4, 0), (res.Created, res.Sets, res.Deleted));
+        Assert.Equal((35, 5, 0), (res.Created, res.Sets, res.Deleted));
         Assert.Contains(res.Warnings, w => w.StartsWith("El modelo no tenía tipos de armado") && w.Contains("Seldezo Ø10 mm, Seldezo Ø12 mm, Seldezo Ø16 mm") && w.Contains("estribo 135°"));
         Assert.Contains(res.Warnings, w => w.StartsWith("Se crearon los parámetros compartidos"));
         Assert.Contains(res.Warnings, w => w.StartsWith("Ninguna forma del modelo coincidía") && w.Contains("E1 → "));
         Assert.Equal(4, res.Shapes.Values.Count(s => s.EndsWith("(nueva)")));
+        Rebar k1 = All<Rebar>().Single(b => !b.IsRebarShapeDriven());
+        Assert.Equal((3, "libre (con doblez)"), (k1.Quantity, res.Shapes["K1"]));
 
         Rebar e1 = All<Rebar>().Single(b => (string)b.V[BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS] == "Seldezo · E1");
         Assert.Equal((20, "C1", "Estribo", "Estribo"), (e1.Quantity, e1.V[BuiltInParameter.NUMBER_PARTITION_PARAM], e1.V[Params.Rotulo], e1.V[Params.Etiqueta]));
         Assert.Equal(Math.Round(e1.TotalLength * 0.3048 * 0.0061654 * 100, 2), e1.V[Params.Peso]);
         Assert.Equal(40 / 304.8, ((RebarBarType)doc.GetElement(e1.GetTypeId())).StirrupTieBendDiameter, 9);
-        Assert.Equal(("C1", "C1\n40x40\n4Ø16"), (V("col-1", Params.Marca), V("col-1", Params.Etiqueta)));
+        Assert.Equal(("C1", "C1\n40x40\n4Ø16\nE"), (V("col-1", Params.Marca), V("col-1", Params.Etiqueta)));
+        Assert.Equal(("V1 (30x60)", "Z1\nØ12"), (V("beam-1", Params.Etiqueta), V("fnd-1", Params.Etiqueta)));
         Assert.Equal("d1", doc.GetElement("col-1").V.Values.OfType<Entity>().Single().Values.Values.Single());
 
         ApplyResult again = Run(app, Frame);
-        Assert.Equal((32, 4, 4), (again.Created, again.Deleted, All<Rebar>().Length));
+        Assert.Equal((35, 5, 5), (again.Created, again.Deleted, All<Rebar>().Length));
         Assert.DoesNotContain(again.Shapes.Values, s => s.EndsWith("(nueva)"));
         Assert.DoesNotContain(again.Warnings, w => w.StartsWith("Se crearon") || w.StartsWith("Ninguna forma"));
     }
@@ -83,7 +88,7 @@ public class ApplyTests
         Assert.Equal("El elemento ya no existe en el modelo.", res.Errors[0].Msg);
         Assert.StartsWith("El elemento no puede alojar armado", res.Errors[1].Msg);
         Assert.Equal("B1", res.Errors[2].Mark);
-        Assert.Matches("^Revit no pudo resolver la forma.* C1 · E1 \\(" + doc.GetElement("col-1").Id + "\\)$", res.Errors[3].Msg);
+        Assert.Matches("^Revit no pudo resolver la forma.* C1 · E1 \\(" + doc.GetElement("col-1").Id.Value + "\\)$", res.Errors[3].Msg);
     }
 
     [Fact]
@@ -110,27 +115,5 @@ public class ApplyTests
         Assert.Equal((15 / 30.48, 120 / 30.48), (path[BuiltInParameter.PATH_REIN_SPACING], path[BuiltInParameter.PATH_REIN_LENGTH_1]));
 
         Assert.Equal(4, Run(app, slab).Deleted);
-    }
-
-    [Fact]
-    public void MakesACrankedLongBarFreeFormWithItsCopies()
-    {
-        var app = Open("col-1 OST_StructuralColumns");
-        ApplyResult res = Run(app, """
-        {"columns":[{"uid":"col-1","sets":[{"mark":"K1","role":"long","dia":16,"n":3,"s":10,"normal":[0,1,0],"pts":[[0,0,0],[0,0,100],[5,0,110],[5,0,200]]}]}]}
-        """);
-
-        Rebar bar = All<Rebar>().Single();
-        Assert.Equal((3, 3, false, "libre (con doblez)"), (res.Created, bar.Quantity, bar.IsRebarShapeDriven(), res.Shapes["K1"]));
-    }
-
-    [Fact]
-    public void EtiquetaDeTakesTheFormOfTheHost()
-    {
-        Open("beam-1 OST_StructuralFraming", "col-1 OST_StructuralColumns", "fnd-1 OST_StructuralFoundation");
-        var l = new ElemLabels { Seccion = "30x60", Armado = "4Ø16", Estribos = "EØ10@15" };
-        Assert.Equal("V1 (30x60)", Apply.EtiquetaDe(doc.GetElement("beam-1"), l, "V1"));
-        Assert.Equal("C1\n30x60\n4Ø16\nEØ10@15", Apply.EtiquetaDe(doc.GetElement("col-1"), l, "C1"));
-        Assert.Equal("Z1\n30x60\n4Ø16", Apply.EtiquetaDe(doc.GetElement("fnd-1"), l, "Z1"));
     }
 }

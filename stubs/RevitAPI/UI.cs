@@ -1,14 +1,79 @@
-// Stand-in for Revit's RevitAPIUI.dll, not Revit: only the members the add-in calls, with Revit's names
-// and signatures. A model is a text file, one element a line: "<uniqueId> <BuiltInCategory name>".
+// Stand-in for Revit's RevitAPIUI.dll and the rest of RevitAPI.dll, not Revit: only the members the
+// add-in calls, with Revit's names and signatures. A model file has a line an element: "<uniqueId> <category>".
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public class Application
+    {
+        public string SharedParametersFilename { get; set; }
+        public DefinitionFile OpenSharedParameterFile() => File.Exists(SharedParametersFilename) ? new DefinitionFile() : null;
+    }
+}
+
+namespace Autodesk.Revit.DB.ExtensibleStorage
+{
+    public class Schema
+    {
+        internal static readonly Dictionary<Guid, Schema> Registered = new();
+        public Guid GUID { get; internal init; }
+        public static Schema Lookup(Guid guid) => Registered.GetValueOrDefault(guid);
+    }
+
+    public class FieldBuilder { }
+
+    public class SchemaBuilder
+    {
+        readonly Guid guid;
+        public SchemaBuilder(Guid guid) { this.guid = guid; }
+        public SchemaBuilder SetSchemaName(string schemaName) => this;
+        public FieldBuilder AddSimpleField(string fieldName, Type fieldType) => new();
+        public Schema Finish() => Schema.Registered[guid] = new Schema { GUID = guid };
+    }
+
+    public class Entity
+    {
+        internal readonly Dictionary<string, object> Values = new();
+        public Entity(Schema schema) { Schema = schema; }
+        public Schema Schema { get; }
+        public void Set<FieldType>(string fieldName, FieldType value) => Values[fieldName] = value;
+    }
+}
+
+namespace Autodesk.Revit.Attributes
+{
+    public enum TransactionMode { Manual, ReadOnly }
+    public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { } }
+}
 
 namespace Autodesk.Revit.UI
 {
+    public enum Result { Succeeded, Failed, Cancelled }
+    public enum ItemSelectionDialogResult { Confirmed, Canceled }
+    public enum TaskDialogResult { Ok }
+    public interface IExternalCommand { Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements); }
+    public class ExternalCommandData { public UIApplication Application { get; internal set; } }
+
+    // The chosen path is a line of standard input; an empty line or the end of input cancels.
+    public class FileOpenDialog
+    {
+        string path;
+        public FileOpenDialog(string filter) { }
+        public ItemSelectionDialogResult Show() => string.IsNullOrEmpty(path = Console.ReadLine()) ? ItemSelectionDialogResult.Canceled : ItemSelectionDialogResult.Confirmed;
+        public ModelPath GetSelectedModelPath() => string.IsNullOrEmpty(path) ? null : new ModelPath { Path = path };
+    }
+
+    public class TaskDialog
+    {
+        public static TaskDialogResult Show(string title, string mainInstruction) { Console.WriteLine(title + "\n" + mainInstruction); return TaskDialogResult.Ok; }
+    }
+
     public class UIApplication
     {
         public UIApplication(Application application) { Application = application; }
