@@ -1,5 +1,5 @@
 // Stand-in for Revit's RevitAPIUI.dll and the rest of RevitAPI.dll, not Revit: only the members the
-// add-in calls, with Revit's names and signatures. A model file has a line an element: "<uniqueId> <category>".
+// add-in calls, with Revit's names and signatures. A model file has one line an element: "<uniqueId> <category>".
 using System;
 using System.Collections.Generic;
 using System.IO;
