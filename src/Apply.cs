@@ -224,8 +224,8 @@ namespace NorviNix
                         catch { }
                     }
 
-                    // A set with N of 0 or 1 still counts as one bar.
-                    res.Created += Math.Max(1, s.N);
+                    // A set without a layout (N of 0 or 1, or no spacing) counts as one bar.
+                    res.Created += s.N > 1 && s.S > 0 ? s.N : 1;
                     res.Sets++;
                     return bar;
                 }
