@@ -12,7 +12,7 @@ namespace NorviNix
     /// </summary>
     public static class Apply
     {
-        const double FT = 30.48;
+        internal const double FT = 30.48;
 
         public static ApplyResult Run(UIApplication app, Plan plan)
         {
@@ -262,7 +262,7 @@ namespace NorviNix
             return string.Join("\n", partes);
         }
 
-        static XYZ Pt(double[] p) { return new XYZ(p[0] / FT, p[1] / FT, p[2] / FT); }
+        internal static XYZ Pt(double[] p) { return new XYZ(p[0] / FT, p[1] / FT, p[2] / FT); }
         static bool Right(string[] o, int i) { return o != null && i < o.Length && o[i] == "right"; }
 
         /// <summary>

@@ -9,8 +9,6 @@ namespace NorviNix
     /// <summary>A plan's slab: its sets through MakeSet, then area and path reinforcement, one set each.</summary>
     public static class Slabs
     {
-        const double FT = 30.48;
-
         public static void Apply(Document doc, PlanSlab slab, ApplyResult res, List<RebarBarType> barTypes, List<RebarHookType> hookTypes,
             Func<Element, RebarSet, string, Rebar> makeSet)
         {
@@ -38,7 +36,7 @@ namespace NorviNix
 
         static Element Area(Document doc, Element host, PlanArea a, List<RebarBarType> barTypes)
         {
-            List<XYZ> pts = a.Pts.Select(Pt).ToList();
+            List<XYZ> pts = a.Pts.Select(NorviNix.Apply.Pt).ToList();
             IList<Curve> loop = pts.Select((p, i) => (Curve)Line.CreateBound(p, pts[(i + 1) % pts.Count])).ToList();
             ElementId type = new FilteredElementCollector(doc).OfClass(typeof(AreaReinforcementType)).FirstOrDefault()?.Id
                 ?? AreaReinforcementType.CreateDefaultAreaReinforcementType(doc);
@@ -53,25 +51,23 @@ namespace NorviNix
                     P("ACTIVE_").Set(l != null ? 1 : 0);
                     if (l == null) continue;
                     P("BAR_TYPE_").Set(Bar(doc, barTypes, l.Dia).Id);
-                    P("SPACING_").Set(l.S / FT);
+                    P("SPACING_").Set(l.S / NorviNix.Apply.FT);
                 }
             return ar;
         }
 
         static Element Path(Document doc, Element host, PlanPath p, List<RebarBarType> barTypes)
         {
-            List<XYZ> pts = p.Pts.Select(Pt).ToList();
+            List<XYZ> pts = p.Pts.Select(NorviNix.Apply.Pt).ToList();
             IList<Curve> path = pts.Skip(1).Select((q, i) => (Curve)Line.CreateBound(pts[i], q)).ToList();
             ElementId type = new FilteredElementCollector(doc).OfClass(typeof(PathReinforcementType)).FirstOrDefault()?.Id
                 ?? PathReinforcementType.CreateDefaultPathReinforcementType(doc);
             PathReinforcement pr = PathReinforcement.Create(doc, host, path, p.Flip, type, Bar(doc, barTypes, p.Dia).Id,
                 ElementId.InvalidElementId, ElementId.InvalidElementId);
-            pr.get_Parameter(BuiltInParameter.PATH_REIN_SPACING).Set(p.S / FT);
-            pr.get_Parameter(BuiltInParameter.PATH_REIN_LENGTH_1).Set(p.L / FT);
+            pr.get_Parameter(BuiltInParameter.PATH_REIN_SPACING).Set(p.S / NorviNix.Apply.FT);
+            pr.get_Parameter(BuiltInParameter.PATH_REIN_LENGTH_1).Set(p.L / NorviNix.Apply.FT);
             return pr;
         }
-
-        static XYZ Pt(double[] p) { return new XYZ(p[0] / FT, p[1] / FT, p[2] / FT); }
 
         /// <summary>Makes one area or path, marks it as ours and counts it; a failure is recorded under mark.</summary>
         static void Place(PlanSlab slab, ApplyResult res, string mark, Func<Element> make)
