@@ -306,7 +306,7 @@ namespace NorviNix
                         string name = "Seldezo Ø" + d.ToString("0.#") + " mm";
                         // Renaming can fail when the name is taken. The type is still kept under
                         // Revit's default name.
-                        try { ((Element)bnew).Name = name; } catch { } // if taken, keep the default name
+                        try { bnew.Name = name; } catch { }
                         // Only the nominal diameter is set unguarded. A failure here drops this
                         // diameter entirely, while the bend diameters are optional.
                         bnew.BarNominalDiameter = d / 304.8;
@@ -339,7 +339,7 @@ namespace NorviNix
                     RebarHookType h = RebarHookType.Create(doc, rad, extraD);
                     h.Style = style;
                     string name = "Seldezo " + (style == RebarStyle.StirrupTie ? "estribo" : "estándar") + " " + deg + "°";
-                    try { ((Element)h).Name = name; } catch { }
+                    try { h.Name = name; } catch { }
                     hookTypes.Add(h);
                     made.Add(name);
                 }
@@ -359,12 +359,12 @@ namespace NorviNix
             {
                 string name = "Seldezo Ø" + diaMm.ToString("0.#") + " mm";
                 RebarBarType exists = new FilteredElementCollector(doc).OfClass(typeof(RebarBarType)).Cast<RebarBarType>()
-                    .FirstOrDefault(x => ((Element)x).Name == name);
+                    .FirstOrDefault(x => x.Name == name);
                 // Reusing a type by name stops a second run, or a second set, from trying to
                 // duplicate onto a name that is already taken.
                 if (exists != null) return exists;
 
-                var dup = ((ElementType)from).Duplicate(name) as RebarBarType;
+                var dup = from.Duplicate(name) as RebarBarType;
                 if (dup == null) return null;
                 // Ratio of the new diameter to the source one. For example, 14 mm from a 12 mm
                 // type gives about 1.167, applied to every bend diameter.
