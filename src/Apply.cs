@@ -390,7 +390,7 @@ namespace NorviNix
             if (deg <= 0) return null;
             double rad = deg * Math.PI / 180.0;
             RebarStyle want = role == "long" ? RebarStyle.Standard : RebarStyle.StirrupTie;
-            RebarHookType exact = types.Where(h => Math.Abs(h.HookAngle - rad) < 0.02).ToList()
+            RebarHookType exact = types.Where(h => Math.Abs(h.HookAngle - rad) < 0.02)
                 .FirstOrDefault(h => h.Style == want);
             // Si el tipo del estilo correcto no existe, NO se cambia el estilo: doblar
             // una varilla normal como estribo cambia su forma y rompe el despiece. Se
@@ -486,7 +486,7 @@ namespace NorviNix
             // visited. The first and last points are never removed.
             for (int i = outp.Count - 2; i > 0; i--)
             {
-                var a = (outp[i] - outp[i - 1]); var b = (outp[i + 1] - outp[i]);
+                var a = outp[i] - outp[i - 1]; var b = outp[i + 1] - outp[i];
                 // Only a vertex where the path keeps the same direction is removed. A 180°
                 // reversal has opposite unit vectors and stays.
                 if (a.Normalize().IsAlmostEqualTo(b.Normalize(), 0.0001)) outp.RemoveAt(i);
